@@ -47,8 +47,9 @@ public static class LauncherStandIn
 
             var installed = currentVersion ?? installedApp?.InstalledVersion;
             var channel = installedApp?.Channel ?? "stable";
-            var latest = VersionHelper.GetLatestVersion(versions, ReleaseChannelExtensions.Parse(channel));
-            var mandatory = VersionHelper.GetMandatoryVersion(versions, ReleaseChannelExtensions.Parse(channel));
+            var releaseChannel = ReleaseChannelExtensions.Parse(channel);
+            var latest = VersionHelper.GetLatestVersion(versions, releaseChannel);
+            var mandatory = VersionHelper.GetMandatoryVersion(versions, releaseChannel);
             var required = installed != null && VersionHelper.IsUpdateRequired(installed, mandatory?.Version);
             var available = installed != null && latest != null && VersionHelper.IsUpdateAvailable(installed, latest.Version);
             return Results.Json(new

@@ -37,7 +37,7 @@ internal sealed class DirectVersionClient : IDisposable
     /// </summary>
     public async Task<string?> GetEffectiveChannelAsync(string appId, CancellationToken ct = default)
     {
-        var state = await ReadJsonFileAsync<Dictionary<string, InstalledApp>>(StateFilePath, ct).ConfigureAwait(false);
+        var state = await ReadStateAsync(ct).ConfigureAwait(false);
         return state?.GetValueOrDefault(appId)?.Channel;
     }
 
@@ -46,7 +46,7 @@ internal sealed class DirectVersionClient : IDisposable
     /// </summary>
     public static async Task SetChannelInStateAsync(string appId, string channel, CancellationToken ct = default)
     {
-        var state = await ReadJsonFileAsync<Dictionary<string, InstalledApp>>(StateFilePath, ct).ConfigureAwait(false);
+        var state = await ReadStateAsync(ct).ConfigureAwait(false);
         if (state == null || !state.TryGetValue(appId, out var app))
             throw new LauncherException(LauncherErrorCode.AppNotInstalled, $"App '{appId}' is not installed.");
 
@@ -83,7 +83,7 @@ internal sealed class DirectVersionClient : IDisposable
         var installed = currentVersion;
         if (string.IsNullOrEmpty(installed))
         {
-            var state = await ReadJsonFileAsync<Dictionary<string, InstalledApp>>(StateFilePath, ct).ConfigureAwait(false);
+            var state = await ReadStateAsync(ct).ConfigureAwait(false);
             installed = state?.GetValueOrDefault(appId)?.InstalledVersion;
             if (string.IsNullOrEmpty(installed))
                 installed = null;
@@ -189,7 +189,7 @@ internal sealed class DirectVersionClient : IDisposable
     /// </summary>
     public async Task<IReadOnlyList<InstalledChildApp>> GetInstalledChildAppsAsync(string appId, CancellationToken ct = default)
     {
-        var state = await ReadJsonFileAsync<Dictionary<string, InstalledApp>>(StateFilePath, ct).ConfigureAwait(false) ?? [];
+        var state = await ReadStateAsync(ct).ConfigureAwait(false) ?? [];
         return state
             .Where(pair => pair.Key.StartsWith(appId + "/", StringComparison.Ordinal))
             .Select(pair => new InstalledChildApp
@@ -232,6 +232,11 @@ internal sealed class DirectVersionClient : IDisposable
         var state = await ReadJsonFileAsync<SkippedVersionsState>(SkippedVersionsFilePath, ct).ConfigureAwait(false) ?? new SkippedVersionsState();
         update(state.SkippedVersions);
         await WriteJsonFileAsync(SkippedVersionsFilePath, state, ct).ConfigureAwait(false);
+    }
+
+    private static Task<Dictionary<string, InstalledApp>?> ReadStateAsync(CancellationToken ct)
+    {
+        return ReadJsonFileAsync<Dictionary<string, InstalledApp>>(StateFilePath, ct);
     }
 
     private Task<List<VersionEntry>> GetAllVersionEntriesAsync(string appId, CancellationToken ct)
