@@ -22,6 +22,10 @@ public sealed class LauncherClientTests : StandInTestBase
         await StopLauncherAsync();
         Assert.False(await client.RefreshLauncherStatusAsync());
         Assert.False(client.IsLauncherAvailable);
+
+        // A restarted launcher listens on another port, which the client reads again from port.txt.
+        await StartLauncherAsync();
+        Assert.True(await client.RefreshLauncherStatusAsync());
     }
 
     [Fact]

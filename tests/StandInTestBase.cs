@@ -29,7 +29,13 @@ public abstract class StandInTestBase : IAsyncLifetime
 
     protected LauncherClient CreateClient(string? currentVersion = null, string appId = "demo-app")
     {
-        return new LauncherClient(appId, new LauncherClientOptions { CurrentVersion = currentVersion, DownloadBaseUrl = DownloadBaseUrl });
+        // The first request of a cold test process can take longer than the default 1 s health check.
+        return new LauncherClient(appId, new LauncherClientOptions
+        {
+            CurrentVersion = currentVersion,
+            DownloadBaseUrl = DownloadBaseUrl,
+            LauncherHealthCheckTimeoutMs = 10_000
+        });
     }
 
     protected async Task StartLauncherAsync()
