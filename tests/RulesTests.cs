@@ -18,6 +18,9 @@ public sealed class RulesTests
         Assert.True(V("1.2.4") > V("1.2.3"));
         Assert.True(V("1.2.3") > V("1.2.3-beta.1"));
         Assert.True(V("1.2.3-beta.2") > V("1.2.3-beta.1"));
+        Assert.True(V("1.2.3-beta.10") > V("1.2.3-beta.2"));
+        Assert.Equal(0, V("1.2.3+build.5").CompareTo(V("1.2.3")));
+        Assert.Equal(0, V("1.2.3-rc.1+build.9").CompareTo(V("1.2.3-rc.1+build.10")));
         Assert.Equal(0, V("1.2").CompareTo(V("1.2.0")));
         Assert.True(V("0.0.1").CompareTo(null) > 0);
         Assert.False(SemanticVersion.TryParse("1", out _));

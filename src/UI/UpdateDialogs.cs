@@ -85,7 +85,7 @@ namespace Drademex.Launcher.Client.UI
                     UseShellExecute = true
                 };
 
-                Process.Start(startInfo);
+                Process.Start(startInfo)?.Dispose();
                 return true;
             }
             catch (Exception ex)
@@ -138,7 +138,8 @@ namespace Drademex.Launcher.Client.UI
                     psi.ArgumentList.Add(encodedScript);
                     // If Process.Start returns null, there is nothing to wait on, and the method
                     // returns at once.
-                    Process.Start(psi)?.WaitForExit();
+                    using var process = Process.Start(psi);
+                    process?.WaitForExit();
                 }
                 catch
                 {
@@ -168,7 +169,8 @@ namespace Drademex.Launcher.Client.UI
                     // need no shell quoting.
                     psi.ArgumentList.Add("-e");
                     psi.ArgumentList.Add(script);
-                    Process.Start(psi)?.WaitForExit();
+                    using var process = Process.Start(psi);
+                    process?.WaitForExit();
                 }
                 catch
                 {

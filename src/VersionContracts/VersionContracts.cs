@@ -46,6 +46,13 @@ public sealed record SemanticVersion : IComparable<SemanticVersion>
         var originalString = version;
         string? prerelease = null;
 
+        // Build metadata after '+' takes no part in ordering, so it is dropped before the rest is split.
+        var buildIndex = version.IndexOf('+');
+        if (buildIndex >= 0)
+        {
+            version = version[..buildIndex];
+        }
+
         // Split pre-release from the core
         var prereleaseIndex = version.IndexOf('-');
         if (prereleaseIndex >= 0)
@@ -122,8 +129,23 @@ public sealed record SemanticVersion : IComparable<SemanticVersion>
         if (other.Prerelease is null)
             return -1; // prerelease < release
 
-        // Compare prerelease strings lexicographically
-        return string.Compare(Prerelease, other.Prerelease, StringComparison.Ordinal);
+        // Compare prerelease identifiers in turn: numeric ones by value and below alphanumeric
+        // ones, others as text; when all shared ones are equal, the shorter list is smaller.
+        var identifiers = Prerelease.Split('.');
+        var otherIdentifiers = other.Prerelease.Split('.');
+        for (var i = 0; i < Math.Min(identifiers.Length, otherIdentifiers.Length); i++)
+        {
+            var isNumeric = identifiers[i].All(char.IsAsciiDigit);
+            var otherIsNumeric = otherIdentifiers[i].All(char.IsAsciiDigit);
+            result = isNumeric != otherIsNumeric ? (isNumeric ? -1 : 1)
+                : isNumeric ? identifiers[i].Length.CompareTo(otherIdentifiers[i].Length) : 0;
+            if (result == 0)
+                result = string.Compare(identifiers[i], otherIdentifiers[i], StringComparison.Ordinal);
+            if (result != 0)
+                return result;
+        }
+
+        return identifiers.Length.CompareTo(otherIdentifiers.Length);
     }
 
     /// <summary>
