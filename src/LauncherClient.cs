@@ -230,10 +230,10 @@ public sealed class LauncherClient : IDisposable
         await RefreshLauncherStatusAsync(ct).ConfigureAwait(false);
         if (_launcherAvailable == true)
         {
-            var page_result = await _launcherApi.GetReleaseNotesPageAsync(_appId, channel, page, pageSize, ct).ConfigureAwait(false);
-            if (page_result != null)
+            var pageResult = await _launcherApi.GetReleaseNotesPageAsync(_appId, channel, page, pageSize, ct).ConfigureAwait(false);
+            if (pageResult != null)
             {
-                return page_result;
+                return pageResult;
             }
         }
 
@@ -374,8 +374,7 @@ public sealed class LauncherClient : IDisposable
     public async Task<bool> RefreshLauncherStatusAsync(CancellationToken ct = default)
     {
         _launcherApi.InvalidateBaseUrl();
-        var available = await _launcherApi.IsLauncherAvailableAsync(ct).ConfigureAwait(false);
-        _launcherAvailable = available;
+        _launcherAvailable = await _launcherApi.IsLauncherAvailableAsync(ct).ConfigureAwait(false);
         return _launcherAvailable.Value;
     }
 
