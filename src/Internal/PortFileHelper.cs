@@ -1,3 +1,5 @@
+using System.Net;
+
 namespace Drademex.Launcher.Client.Internal;
 
 internal static class PortFileHelper
@@ -19,7 +21,7 @@ internal static class PortFileHelper
                 if (!File.Exists(path)) return (int?)null;
 
                 var content = File.ReadAllText(path).Trim();
-                if (int.TryParse(content, out var port) && port > 0 && port <= 65535)
+                if (int.TryParse(content, out var port) && port > 0 && port <= IPEndPoint.MaxPort)
                     return (int?)port;
 
                 return (int?)null;

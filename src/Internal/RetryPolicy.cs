@@ -53,7 +53,7 @@ internal static class RetryPolicy
     private static bool IsTransientStatusCode(HttpStatusCode statusCode)
     {
         // 5xx errors, 408 (request timeout) and 429 (rate limited) are transient
-        return (int)statusCode >= 500 ||
+        return statusCode >= HttpStatusCode.InternalServerError ||
                statusCode == HttpStatusCode.RequestTimeout ||
                statusCode == HttpStatusCode.TooManyRequests;
     }
