@@ -256,5 +256,6 @@ namespace Drademex.Launcher.Client.UI
 
                 return launcherPath;
             }
-        }}
+        }
+    }
 }
